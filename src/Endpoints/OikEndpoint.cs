@@ -16,11 +16,11 @@ namespace Belbeno.Oik.Web.Endpoints
             // The alternative verb is optional. When it is set, the same route answers to both
             // methods.
             if (data.AlternativeHttpMethod == null)
-                _ = Verbs(data.HttpMethod.Method);
+                Verbs(data.HttpMethod.Method);
             else
-                _ = Verbs(data.HttpMethod.Method, data.AlternativeHttpMethod.Method);
+                Verbs(data.HttpMethod.Method, data.AlternativeHttpMethod.Method);
 
-            _ = Routes(data.Route);
+            Routes(data.Route);
 
             // A zero or negative duration turns caching off with no-store, so no client or proxy
             // keeps a copy.
@@ -32,7 +32,7 @@ namespace Belbeno.Oik.Web.Endpoints
             // Policies are named by the permission number as text, so 12 becomes "12". Zero or
             // below adds no policy.
             if (data.RequiredPermission > 0)
-                _ = Policies(data.RequiredPermission.ToString());
+                Policies(data.RequiredPermission.ToString());
         }
     }
 
@@ -42,11 +42,11 @@ namespace Belbeno.Oik.Web.Endpoints
         protected void Configure(EndpointWithoutResponseData<TRequest> data)
         {
             if (data.AlternativeHttpMethod == null)
-                _ = Verbs(data.HttpMethod.Method);
+                Verbs(data.HttpMethod.Method);
             else
-                _ = Verbs(data.HttpMethod.Method, data.AlternativeHttpMethod.Method);
+                Verbs(data.HttpMethod.Method, data.AlternativeHttpMethod.Method);
 
-            _ = Routes(data.Route);
+            Routes(data.Route);
 
             if (data.CacheDuration > 0)
                 ResponseCache(data.CacheDuration);
@@ -54,7 +54,7 @@ namespace Belbeno.Oik.Web.Endpoints
                 ResponseCache(0, ResponseCacheLocation.None, true);
 
             if (data.RequiredPermission > 0)
-                _ = Policies(data.RequiredPermission.ToString());
+                Policies(data.RequiredPermission.ToString());
         }
     }
 
@@ -73,11 +73,11 @@ namespace Belbeno.Oik.Web.Endpoints
         protected void Configure(EndpointWithBytesResponseData<TRequest> data)
         {
             if (data.AlternativeHttpMethod == null)
-                _ = Verbs(data.HttpMethod.Method);
+                Verbs(data.HttpMethod.Method);
             else
-                _ = Verbs(data.HttpMethod.Method, data.AlternativeHttpMethod.Method);
+                Verbs(data.HttpMethod.Method, data.AlternativeHttpMethod.Method);
 
-            _ = Routes(data.Route);
+            Routes(data.Route);
 
             if (data.CacheDuration > 0)
                 ResponseCache(data.CacheDuration);
@@ -89,7 +89,7 @@ namespace Belbeno.Oik.Web.Endpoints
             if (typeof(TRequest).IsSubclassOf(typeof(AnonymousEndpointRequest)))
                 AllowAnonymous();
             else if (data.RequiredPermission > 0)
-                _ = Policies(data.RequiredPermission.ToString());
+                Policies(data.RequiredPermission.ToString());
 
             ResponseType = data.ContentType;
         }
@@ -102,11 +102,11 @@ namespace Belbeno.Oik.Web.Endpoints
         protected void Configure(EndpointData<TRequest, TResponse> data)
         {
             if (data.AlternativeHttpMethod == null)
-                _ = Verbs(data.HttpMethod.Method);
+                Verbs(data.HttpMethod.Method);
             else
-                _ = Verbs(data.HttpMethod.Method, data.AlternativeHttpMethod.Method);
+                Verbs(data.HttpMethod.Method, data.AlternativeHttpMethod.Method);
 
-            _ = Routes(data.Route);
+            Routes(data.Route);
 
             if (data.CacheDuration > 0)
                 ResponseCache(data.CacheDuration);
@@ -122,7 +122,7 @@ namespace Belbeno.Oik.Web.Endpoints
             }
 
             if (data.RequiredPermission > 0)
-                _ = Policies(data.RequiredPermission.ToString());
+                Policies(data.RequiredPermission.ToString());
         }
     }
 }

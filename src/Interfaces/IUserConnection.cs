@@ -62,6 +62,6 @@ namespace Belbeno.Oik.Web.Interfaces
         /// Returns name and type pairs for telemetry sets older than the timeout, matching the
         /// arguments of AddOrUpdateTelemetrySet.
         /// </summary>
-        List<(string, int)> CheckForExpiredTelemetrySets(TimeSpan timeout);
+        List<(string Name, int Type)> CheckForExpiredTelemetrySets(TimeSpan timeout);
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.Net;
 using Belbeno.Oik.Web.Interfaces;
-using Belbeno.Oik.Web.Shared.Extensions;
 
 namespace Belbeno.Oik.Web.Models;
 

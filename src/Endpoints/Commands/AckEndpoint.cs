@@ -2,7 +2,6 @@ using FastEndpoints;
 using FluentValidation;
 using Belbeno.Oik.Tm;
 using Belbeno.Oik.Tm.Interfaces;
-using Belbeno.Oik.Web.ClientX.Util;
 using Belbeno.Oik.Web.Endpoints;
 using Belbeno.Oik.Web.Interfaces;
 using Belbeno.Oik.Web.Models;

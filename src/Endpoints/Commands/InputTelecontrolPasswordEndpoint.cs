@@ -49,7 +49,7 @@ namespace Belbeno.Oik.Web.Endpoints.Commands
 
       // A new service is built for each request from the user's own infrastructure, so no state is
       // shared between users.
-      var service = new Tm.Services.TmTelecontrolService(_infr, _infr.OikDataApi);
+      var service = new Belbeno.Oik.Tm.Services.TmTelecontrolService(_infr, _infr.OikDataApi);
       await service.InputTelecontrolPassword(request.Password);
     }
 

@@ -5,7 +5,6 @@ using FastEndpoints;
 using FluentValidation;
 using Belbeno.Oik.Tm.Interfaces;
 using Belbeno.Oik.Tm.Services;
-using Belbeno.Oik.Web.Helpers;
 using Belbeno.Oik.Web.Interfaces;
 using Belbeno.Oik.Web.Models;
 using Belbeno.Oik.Web.Resources;

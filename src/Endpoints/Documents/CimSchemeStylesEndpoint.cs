@@ -2,7 +2,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Dapper;
 using FastEndpoints;
-using Belbeno.Oik.Model.Doc;
 using Belbeno.Oik.Web.Interfaces;
 using Belbeno.Oik.Web.Shared.EndpointModels.Documents;
 

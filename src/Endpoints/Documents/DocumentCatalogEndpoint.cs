@@ -1,6 +1,5 @@
 using Dapper;
 using FastEndpoints;
-using Belbeno.Oik.Model.Doc;
 using Belbeno.Oik.Web.Interfaces;
 using Belbeno.Oik.Web.Models;
 using Belbeno.Oik.Web.Shared.EndpointModels.Documents;

@@ -1,7 +1,6 @@
 using Dapper;
 using FastEndpoints;
 using FluentValidation;
-using Belbeno.Oik.Model.Doc;
 using Belbeno.Oik.Web.Interfaces;
 using Belbeno.Oik.Web.Models;
 using Belbeno.Oik.Web.Shared.EndpointModels.Documents;

@@ -7,7 +7,6 @@ using FluentValidation;
 
 using Belbeno.Oik.Web.Interfaces;
 using Belbeno.Oik.Web.Shared.EndpointModels.Documents;
-using Belbeno.Oik.Web.Shared.EndpointModels.Documents.User;
 
 
 namespace Belbeno.Oik.Web.Endpoints.Documents;

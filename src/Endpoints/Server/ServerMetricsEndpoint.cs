@@ -1,6 +1,5 @@
 using FastEndpoints;
 using Belbeno.Oik.Web.Interfaces;
-using Belbeno.Oik.Web.Logging;
 using Belbeno.Oik.Web.Shared.EndpointModels.Server;
 using Belbeno.Oik.Tm.Utils;
 using Mapster;

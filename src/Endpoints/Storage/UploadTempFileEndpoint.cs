@@ -14,7 +14,7 @@ public class UploadTempFileEndpoint : OikEndpointWithoutResponse<EmptyEndpointRe
     public override void Configure()
     {
         Configure(new UploadTempFileData());
-        AllowFileUploads(dontAutoBind: false);
+        AllowFileUploads(dontAutoBindFormData: false);
     }
 
     public override async Task HandleAsync(EmptyEndpointRequest request, CancellationToken ct)

@@ -2,7 +2,6 @@ using FastEndpoints;
 using FluentValidation;
 using Belbeno.Oik.Tm.Interfaces;
 using Belbeno.Oik.Web.Interfaces;
-using Belbeno.Oik.Web.Logging;
 using Belbeno.Oik.Web.Shared.EndpointModels;
 using Belbeno.Oik.Web.Shared.EndpointModels.TmTree;
 using Mapster;

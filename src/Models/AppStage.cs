@@ -1,0 +1,9 @@
+namespace Belbeno.Oik.Web.Models;
+
+public enum AppStage
+{
+    Dev,
+    Alpha,
+    Beta,
+    Release
+}

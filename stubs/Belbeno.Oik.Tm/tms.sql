@@ -1,0 +1,1 @@
+-- Replacement of the outside TM client library: what only the stand-in TM server keeps (tag values and flags, channels, RTUs, classes, alarms, event and user-action logs, archives, control-script conditions). Tables come in later issues; load after src/Sql/oikdb.sql.

@@ -1,0 +1,146 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Net.Http.Json;
+using Belbeno.Oik.Tm.Helpers;
+using Belbeno.Oik.Web.Shared.EndpointModels.Server;
+using Belbeno.Oik.Web.Shared.EndpointModels.User;
+using Belbeno.Oik.Web.Shared.Models;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Belbeno.Oik.Web.Tests;
+
+[Collection(nameof(OikCollection))]
+public class SignInTests(OikWebFactory factory)
+{
+    [Fact]
+    public async Task UserEndpointAnswersTheSignedInUser()
+    {
+        var client = await factory.SignInAsync("operator");
+
+        var user = await client.GetFromJsonAsync<UserResponse>(new UserData().Route);
+
+        Assert.Equal((2, 2, "operator", "Диспетчеры"), (user!.Id, user.GroupId, user.Name, user.Category));
+        Assert.Equal(UserPermissions.WriteAccess | UserPermissions.AnalogEdit | UserPermissions.TcAccess | UserPermissions.AllowReports, user.Permissions);
+    }
+
+    [Fact]
+    public async Task WrongPasswordAnswers401WithTheServersReason()
+    {
+        var response = await factory.LoginAsync("operator", "wrong");
+
+        Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+        Assert.Contains("Неверное имя пользователя или пароль", await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task UserWithoutAdditionalRightsIsRefused()
+    {
+        var response = await factory.LoginAsync("norights", "norights");
+
+        Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+        Assert.Contains("дополнительные права", await response.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task EmptyPasswordIsAValidationError()
+    {
+        var response = await factory.LoginAsync("operator", "");
+
+        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+    }
+
+    [Fact]
+    public async Task SecurityAnswersWithoutAToken()
+    {
+        var security = await factory.CreateClient().GetFromJsonAsync<SecurityResponse>(new SecurityData().Route);
+
+        Assert.False(security!.AllowAnonymous);
+    }
+
+    [Fact]
+    public async Task RequestWithoutATokenIsRefused()
+    {
+        var response = await factory.CreateClient().GetAsync(new UserData().Route);
+
+        Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+    }
+
+    [Fact]
+    public async Task TokenUsedFromAnotherAddressIsRefused()
+    {
+        var client = await factory.SignInAsync("viewer");
+        client.DefaultRequestHeaders.Add("X-Test-Address", "10.0.0.9");
+
+        var response = await client.GetAsync(new UserData().Route);
+
+        Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+    }
+
+    [Fact]
+    public async Task HubRefusesAConnectionWithoutAToken()
+    {
+        var response = await factory.CreateClient().PostAsync("/hubs/mqtt/negotiate?negotiateVersion=1", null);
+
+        Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+    }
+
+    [Fact]
+    public async Task HubAcceptsASignedInUser()
+    {
+        var client = await factory.SignInAsync("viewer");
+
+        var response = await client.PostAsync("/hubs/mqtt/negotiate?negotiateVersion=1", null);
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+    }
+}
+
+public class StartTests
+{
+    /// <summary>
+    /// FastEndpoints configures its endpoints once per process, so this mode runs as a program of its own, as the
+    /// README starts it.
+    /// </summary>
+    [Fact]
+    public async Task AnonymousModeAnswersWithoutAToken()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
+        listener.Stop();
+        using var server = Process.Start(new ProcessStartInfo("dotnet", ["Belbeno.Oik.Web.dll", "--urls", url, "--Security:AllowAnonymous=true"])
+        {
+            WorkingDirectory = AppContext.BaseDirectory,
+            RedirectStandardOutput = true
+        })!;
+        try
+        {
+            using var client = new HttpClient { BaseAddress = new Uri(url) };
+            UserResponse? user = null;
+            for (var i = 0; i < 100 && user == null; i++)
+            {
+                await Task.Delay(200);
+                user = await client.GetFromJsonAsync<UserResponse>(new UserData().Route).ContinueWith(t => t.IsCompletedSuccessfully ? t.Result : null);
+            }
+
+            Assert.True(user!.IsAnonymous);
+        }
+        finally
+        {
+            server.Kill();
+        }
+    }
+
+    [Fact]
+    public async Task TmWorkerFallsBackToTheBackupHost()
+    {
+        await using var factory = new OikWebFactory { Settings = [("Oik:Host", "mainhost"), ("Oik:BackupHost", ".")] };
+
+        var infr = (CommonInfrastructure)await factory.WaitForTmAsync();
+
+        Assert.NotEqual(0, infr.RbPort);
+        Assert.Equal(HttpStatusCode.OK, (await factory.LoginAsync("admin", "admin")).StatusCode);
+    }
+
+}

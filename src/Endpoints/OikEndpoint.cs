@@ -65,10 +65,14 @@ namespace Belbeno.Oik.Web.Endpoints
         {
         }
 
+        // FastEndpoints runs Configure on an instance of its own at start-up and serves each request
+        // with a new instance, so the content type is kept per endpoint type, not in the instance.
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<Type, string> ContentTypes = new();
+
         /// <summary>
         /// Content type for subclasses to send with the bytes. It stays empty until Configure runs.
         /// </summary>
-        protected string ResponseType { get; private set; } = string.Empty;
+        protected string ResponseType => ContentTypes.GetValueOrDefault(GetType(), string.Empty);
 
         protected void Configure(EndpointWithBytesResponseData<TRequest> data)
         {
@@ -91,7 +95,7 @@ namespace Belbeno.Oik.Web.Endpoints
             else if (data.RequiredPermission > 0)
                 Policies(data.RequiredPermission.ToString());
 
-            ResponseType = data.ContentType;
+            ContentTypes[GetType()] = data.ContentType;
         }
     }
 

@@ -127,8 +127,11 @@ public static class Tms
     }
 }
 
-/// <summary>A named tag set kept for a cid: the addresses of its tags.</summary>
+/// <summary>A named tag set kept for a cid: the addresses of its tags and what its last fetch gave.</summary>
 internal sealed class TmsNamedTagSet(IReadOnlyList<TmAddr> addrs)
 {
     public IReadOnlyList<TmAddr> Addrs { get; } = addrs;
+
+    /// <summary>Per tma, the value, flags and change time the last fetch of the set gave (lock it to use it).</summary>
+    public Dictionary<int, (float Value, TmFlags Flags, DateTime? ChangeTime)> Sent { get; } = [];
 }

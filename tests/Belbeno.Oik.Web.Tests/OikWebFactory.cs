@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
+using Npgsql;
 
 namespace Belbeno.Oik.Web.Tests;
 
@@ -26,6 +27,15 @@ public class OikWebFactory : WebApplicationFactory<Program>
             builder.UseSetting(key, value);
         // The test server gives requests no remote address, while a sign-in is bound to one; a test may pick it.
         builder.ConfigureServices(s => s.AddSingleton<IStartupFilter, RemoteAddressFilter>());
+    }
+
+    /// <summary>An open connection to the test database, for the rows a test makes and reads.</summary>
+    public static NpgsqlConnection OpenDatabase()
+    {
+        var port = Environment.GetEnvironmentVariable("OIK_SQL_PORT") ?? "55432";
+        var connection = new NpgsqlConnection($"Host=127.0.0.1;Port={port};Database=oikdb;Username=postgres");
+        connection.Open();
+        return connection;
     }
 
     /// <summary>Waits until the server's own TM connection is up, as the TM worker brings it.</summary>

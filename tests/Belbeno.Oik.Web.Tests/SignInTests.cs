@@ -1,8 +1,12 @@
+using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Reflection;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.Http.Json;
 using Belbeno.Oik.Tm.Helpers;
+using Belbeno.Oik.Web.Models;
+using Belbeno.Oik.Web.Services;
 using Belbeno.Oik.Web.Shared.EndpointModels.Server;
 using Belbeno.Oik.Web.Shared.EndpointModels.User;
 using Belbeno.Oik.Web.Shared.Models;
@@ -75,6 +79,25 @@ public class SignInTests(OikWebFactory factory)
         var response = await client.GetAsync(new UserData().Route);
 
         Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+    }
+
+    [Fact]
+    public async Task IdleSweepEndsAConnectionUnusedForFiveMinutes()
+    {
+        var connections = (ConcurrentDictionary<Guid, UserConnection>)typeof(UserService)
+            .GetField("_userConnections", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .GetValue(factory.Services.GetRequiredService<UserService>())!;
+        var before = connections.Keys.ToHashSet();
+        var client = await factory.SignInAsync("viewer");
+        var connection = connections.Values.Single(c => !before.Contains(c.Id));
+        typeof(UserConnection).GetField("_lastAccessTicks", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .SetValue(connection, DateTime.Now.AddMinutes(-6).Ticks);
+
+        // The sweep runs every 30 seconds; a request would count as use, so only the table is watched.
+        for (var i = 0; i < 40 && connections.ContainsKey(connection.Id); i++)
+            await Task.Delay(1000);
+
+        Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync(new UserData().Route)).StatusCode);
     }
 
     [Fact]

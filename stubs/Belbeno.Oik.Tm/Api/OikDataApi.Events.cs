@@ -19,7 +19,18 @@ public partial class OikDataApi
 
     public Task RemoveAlert(string id) => throw new NotImplementedException();
 
-    public Task<IReadOnlyCollection<TmAlarm>> GetAnalogAlarms(TmAnalog analog) => throw new NotImplementedException();
+    /// <summary>
+    /// Alarms of the analog: a Max alarm's threshold name is an expression and its activity is stored; any other
+    /// threshold's name starts with its compare sign ("<" or ">") and it is active while the value lies beyond it.
+    /// </summary>
+    public async Task<IReadOnlyCollection<TmAlarm>> GetAnalogAlarms(TmAnalog analog) =>
+        await QueryAsync<TmAlarm>("""
+            SELECT al.type, al.name, al.threshold_name, al.value,
+                   coalesce(CASE WHEN al.type = 0 THEN al.is_active WHEN left(al.threshold_name, 1) = '<' THEN a.value < al.value
+                                 ELSE a.value > al.value END, false) AS is_active
+            FROM tms_analog_alarm al LEFT JOIN tms_analog a ON a.tma = al.tma
+            WHERE al.tma = @tma ORDER BY al.id
+            """, new { tma = analog.TmAddr.ToTma() });
 
     public Task<IReadOnlyCollection<ITmAnalogRetro>?> GetImpulseArchiveAverage(TmAnalog analog, TmAnalogRetroFilter filter,
         PreferApi prefer = PreferApi.Default) => throw new NotImplementedException();

@@ -1,6 +1,7 @@
 // Replacement of the outside TM client library: data API of one infrastructure (construction, plumbing, server).
 using Belbeno.Oik.Tm.Helpers;
 using Belbeno.Oik.Tm.Interfaces;
+using Dapper;
 
 namespace Belbeno.Oik.Tm.Api;
 
@@ -44,7 +45,17 @@ public partial class OikDataApi : IOikDataApi
         }
     }
 
-    public Task<(string host, string server)> GetCurrentServerName() => throw new NotImplementedException();
+    /// <summary>The TM server the connection reached: the stand-in's host is this machine; empty when not connected.</summary>
+    public Task<(string host, string server)> GetCurrentServerName()
+    {
+        var server = Tms.GetTmServerFeatures(Infrastructure.TmCid).ServerName;
+        return Task.FromResult(server.IsNullOrEmpty() ? (string.Empty, string.Empty) : (Environment.MachineName, server));
+    }
 
-    public Task<DateTime> GetSystemTime() => throw new NotImplementedException();
+    /// <summary>The stand-in server's clock: the database's local time.</summary>
+    public async Task<DateTime> GetSystemTime()
+    {
+        await using var sql = await OpenSqlAsync();
+        return await sql.DbConnection.ExecuteScalarAsync<DateTime>("SELECT localtimestamp");
+    }
 }

@@ -24,28 +24,33 @@ public class TmStatus : TmTag
     {
     }
 
+    /// <summary>0 off, 1 on.</summary>
     public int Status { get; internal set; }
+    public bool HasTelecontrol { get; internal set; }
 
-    public string? CaptionOn { get; internal set; }
-    public string? CaptionOff { get; internal set; }
-    public string? CaptionBreak { get; internal set; }
-    public string? CaptionMalfunction { get; internal set; }
-    public string? CaptionCommandOn { get; internal set; }
-    public string? CaptionCommandOff { get; internal set; }
+    /// <summary>The status class with its captions (filled with the properties); null without a class.</summary>
+    internal TmStatusClass? Class { get; set; }
 
-    public string? Flag1Name { get; internal set; }
-    public string? Flag2Name { get; internal set; }
-    public string? Flag3Name { get; internal set; }
-    public string? Flag4Name { get; internal set; }
+    public string? CaptionOn => Class?.CaptionOn;
+    public string? CaptionOff => Class?.CaptionOff;
+    public string? CaptionBreak => Class?.CaptionBreak;
+    public string? CaptionMalfunction => Class?.CaptionMalfunction;
+    public string? CaptionCommandOn => Class?.CaptionCommandOn;
+    public string? CaptionCommandOff => Class?.CaptionCommandOff;
 
-    public string? CaptionFlag1On { get; internal set; }
-    public string? CaptionFlag2On { get; internal set; }
-    public string? CaptionFlag3On { get; internal set; }
-    public string? CaptionFlag4On { get; internal set; }
-    public string? CaptionFlag1Off { get; internal set; }
-    public string? CaptionFlag2Off { get; internal set; }
-    public string? CaptionFlag3Off { get; internal set; }
-    public string? CaptionFlag4Off { get; internal set; }
+    public string? Flag1Name => Class?.Flag1Name;
+    public string? Flag2Name => Class?.Flag2Name;
+    public string? Flag3Name => Class?.Flag3Name;
+    public string? Flag4Name => Class?.Flag4Name;
+
+    public string? CaptionFlag1On => Class?.CaptionFlag1On;
+    public string? CaptionFlag2On => Class?.CaptionFlag2On;
+    public string? CaptionFlag3On => Class?.CaptionFlag3On;
+    public string? CaptionFlag4On => Class?.CaptionFlag4On;
+    public string? CaptionFlag1Off => Class?.CaptionFlag1Off;
+    public string? CaptionFlag2Off => Class?.CaptionFlag2Off;
+    public string? CaptionFlag3Off => Class?.CaptionFlag3Off;
+    public string? CaptionFlag4Off => Class?.CaptionFlag4Off;
 }
 
 public class TmAnalog : TmTag
@@ -56,6 +61,7 @@ public class TmAnalog : TmTag
 
     public float Value { get; internal set; }
     public string Unit { get; internal set; } = string.Empty;
+    public bool HasTeleregulation { get; internal set; }
 
     /// <summary>The given value as this analog would show it, with its unit, e.g. "10.5 кВ".</summary>
     public string FakeValueWithUnitString(float value)

@@ -14,10 +14,29 @@ public class TmRtu
     public string Name { get; internal set; } = string.Empty;
 }
 
+/// <summary>A status class: its name and the captions of its states, commands and flags.</summary>
 public class TmStatusClass
 {
     public int Id { get; internal set; }
     public string Name { get; internal set; } = string.Empty;
+    public string? CaptionOff { get; internal set; }
+    public string? CaptionOn { get; internal set; }
+    public string? CaptionBreak { get; internal set; }
+    public string? CaptionMalfunction { get; internal set; }
+    public string? CaptionCommandOff { get; internal set; }
+    public string? CaptionCommandOn { get; internal set; }
+    public string? Flag1Name { get; internal set; }
+    public string? Flag2Name { get; internal set; }
+    public string? Flag3Name { get; internal set; }
+    public string? Flag4Name { get; internal set; }
+    public string? CaptionFlag1Off { get; internal set; }
+    public string? CaptionFlag2Off { get; internal set; }
+    public string? CaptionFlag3Off { get; internal set; }
+    public string? CaptionFlag4Off { get; internal set; }
+    public string? CaptionFlag1On { get; internal set; }
+    public string? CaptionFlag2On { get; internal set; }
+    public string? CaptionFlag3On { get; internal set; }
+    public string? CaptionFlag4On { get; internal set; }
 }
 
 public class TmAnalogClass

@@ -1,7 +1,10 @@
+using System.Diagnostics;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Net.Sockets;
 using Belbeno.Oik.Tm.Interfaces;
+using Belbeno.Oik.Web.Shared.EndpointModels.Server;
 using Belbeno.Oik.Web.Shared.EndpointModels.User;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -36,6 +39,38 @@ public class OikWebFactory : WebApplicationFactory<Program>
         var connection = new NpgsqlConnection($"Host=127.0.0.1;Port={port};Database=oikdb;Username=postgres");
         connection.Open();
         return connection;
+    }
+
+    /// <summary>
+    /// Runs the program as a process of its own, as the README starts it, and the test on a client of it:
+    /// FastEndpoints configures its endpoints once per process, so a mode that changes them needs its own.
+    /// </summary>
+    public static async Task RunProgramAsync(string[] args, Func<HttpClient, Task> test)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
+        listener.Stop();
+        using var server = Process.Start(new ProcessStartInfo("dotnet", ["Belbeno.Oik.Web.dll", "--urls", url, .. args])
+        {
+            WorkingDirectory = AppContext.BaseDirectory,
+            RedirectStandardOutput = true
+        })!;
+        try
+        {
+            using var client = new HttpClient { BaseAddress = new Uri(url) };
+            for (var i = 0; i < 100; i++)
+            {
+                await Task.Delay(200);
+                if (await client.GetAsync(new SecurityData().Route).ContinueWith(t => t.IsCompletedSuccessfully))
+                    break;
+            }
+            await test(client);
+        }
+        finally
+        {
+            server.Kill();
+        }
     }
 
     /// <summary>Waits until the server's own TM connection is up, as the TM worker brings it.</summary>

@@ -1,8 +1,6 @@
 using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.Reflection;
 using System.Net;
-using System.Net.Sockets;
 using System.Net.Http.Json;
 using Belbeno.Oik.Tm.Helpers;
 using Belbeno.Oik.Web.Models;
@@ -121,39 +119,14 @@ public class SignInTests(OikWebFactory factory)
 
 public class StartTests
 {
-    /// <summary>
-    /// FastEndpoints configures its endpoints once per process, so this mode runs as a program of its own, as the
-    /// README starts it.
-    /// </summary>
     [Fact]
-    public async Task AnonymousModeAnswersWithoutAToken()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-        listener.Stop();
-        using var server = Process.Start(new ProcessStartInfo("dotnet", ["Belbeno.Oik.Web.dll", "--urls", url, "--Security:AllowAnonymous=true"])
+    public Task AnonymousModeAnswersWithoutAToken() =>
+        OikWebFactory.RunProgramAsync(["--Security:AllowAnonymous=true"], async client =>
         {
-            WorkingDirectory = AppContext.BaseDirectory,
-            RedirectStandardOutput = true
-        })!;
-        try
-        {
-            using var client = new HttpClient { BaseAddress = new Uri(url) };
-            UserResponse? user = null;
-            for (var i = 0; i < 100 && user == null; i++)
-            {
-                await Task.Delay(200);
-                user = await client.GetFromJsonAsync<UserResponse>(new UserData().Route).ContinueWith(t => t.IsCompletedSuccessfully ? t.Result : null);
-            }
+            var user = await client.GetFromJsonAsync<UserResponse>(new UserData().Route);
 
             Assert.True(user!.IsAnonymous);
-        }
-        finally
-        {
-            server.Kill();
-        }
-    }
+        });
 
     [Fact]
     public async Task TmWorkerFallsBackToTheBackupHost()

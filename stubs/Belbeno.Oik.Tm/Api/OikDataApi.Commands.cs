@@ -1,18 +1,10 @@
-// Replacement of the outside TM client library: data API, acknowledgement, manual values and normal states.
+// Replacement of the outside TM client library: data API, manual values and normal states.
 using Belbeno.Oik.Tm.Interfaces;
 
 namespace Belbeno.Oik.Tm.Api;
 
 public partial class OikDataApi
 {
-    public Task AckStatus(TmStatus status, PreferApi prefer = PreferApi.Default) => throw new NotImplementedException();
-
-    public Task AckAnalog(TmAnalog analog, PreferApi prefer = PreferApi.Default) => throw new NotImplementedException();
-
-    public Task AckAllStatuses(PreferApi prefer = PreferApi.Default) => throw new NotImplementedException();
-
-    public Task AckAllAnalogs(PreferApi prefer = PreferApi.Default) => throw new NotImplementedException();
-
     public Task SwitchStatusManually(TmStatus status, bool alsoBlockManually) => throw new NotImplementedException();
 
     public Task SetStatusBackdateManually(TmStatus status, int value, DateTime time) => throw new NotImplementedException();

@@ -1,4 +1,4 @@
-// Replacement of the outside TM client library: data API, events, user actions, alerts, alarms and impulse archive.
+// Replacement of the outside TM client library: data API, events, user actions, alerts, acknowledgement, alarms and impulse archive.
 using Belbeno.Oik.Tm.Interfaces;
 
 namespace Belbeno.Oik.Tm.Api;
@@ -18,6 +18,14 @@ public partial class OikDataApi
     public Task<IReadOnlyCollection<TmAlert>> GetAlerts(PreferApi prefer = PreferApi.Default) => throw new NotImplementedException();
 
     public Task RemoveAlert(string id) => throw new NotImplementedException();
+
+    public Task AckStatus(TmStatus status, PreferApi prefer = PreferApi.Default) => throw new NotImplementedException();
+
+    public Task AckAnalog(TmAnalog analog, PreferApi prefer = PreferApi.Default) => throw new NotImplementedException();
+
+    public Task AckAllStatuses(PreferApi prefer = PreferApi.Default) => throw new NotImplementedException();
+
+    public Task AckAllAnalogs(PreferApi prefer = PreferApi.Default) => throw new NotImplementedException();
 
     /// <summary>
     /// Alarms of the analog: a Max alarm's threshold name is an expression and its activity is stored; any other

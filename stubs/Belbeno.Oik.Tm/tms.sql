@@ -202,7 +202,101 @@ INSERT INTO oik_tmtag_list (id, name, ispublic, ownerid, tags) VALUES
 -- == end issue 4 ==
 
 -- == issue 5: events, alerts, acknowledgement, archives ==
+-- Address text "ch:rtu:point" of a tma; empty for none (null or 0).
+CREATE FUNCTION tms_addr(tma integer) RETURNS text LANGUAGE sql IMMUTABLE
+    RETURN CASE WHEN coalesce(tma, 0) <> 0 THEN concat_ws(':', (tma >> 24) & 255, (tma >> 16) & 255, tma & 65535) ELSE '' END;
+
+-- Elix bytes of event m of log epoch r as TmEventElix.ToByteArray() writes them (r, then m, 8 bytes little-endian each):
+-- the key of the project's oik_event_log_notes.
+CREATE FUNCTION tms_elix(r bigint, m bigint) RETURNS bytea LANGUAGE sql IMMUTABLE
+    RETURN (SELECT string_agg(substr(int8send(CASE WHEN i < 8 THEN r ELSE m END), 8 - i % 8, 1), ''::bytea ORDER BY i)
+            FROM generate_series(0, 15) i);
+
+-- The TM server's event log. Its elix is (R, M): R is the log's epoch, fixed at 1 (the stand-in's log never restarts),
+-- M is the event's number m. type: one bit of TmEventTypes (1 status change, 2 alarm, 4 control, 8 acknowledge,
+-- 16 manual, 32 system); importance: 0..3, matched by bit 1 << importance of TmEventImportances.
+-- tag_type, tma: the tag the event is about (TmType, TmAddr.ToTma()), null for none. from_reserve: logged by the reserve server.
+CREATE TABLE tms_event_log (
+    m            bigserial PRIMARY KEY,
+    time         timestamp NOT NULL,
+    type         integer NOT NULL,
+    importance   integer NOT NULL DEFAULT 0,
+    tag_type     integer,
+    tma          integer,
+    name         text NOT NULL DEFAULT '',
+    text         text NOT NULL DEFAULT '',
+    from_reserve boolean NOT NULL DEFAULT false
+);
+
+-- User actions; category: TmUserActionCategory (0 Login, 1 Telecontrol, 2 Teleregulation, 3 ManualInput, 4 Acknowledge,
+-- 5 Blocking, 6 Documents, 7 Settings, 8 Other). id keys the project's oik_user_actions_log_notes.
+CREATE TABLE tms_user_action_log (
+    id        bigserial PRIMARY KEY,
+    time      timestamp NOT NULL,
+    category  integer NOT NULL,
+    user_name text NOT NULL,
+    tag_type  integer,
+    tma       integer,
+    name      text NOT NULL DEFAULT '',
+    text      text NOT NULL DEFAULT ''
+);
+
+-- The project's alerts (importance, active, unack, tma) get an id, a time, a text and the type of the tag at tma.
+ALTER TABLE oik_alerts ADD COLUMN id text PRIMARY KEY DEFAULT gen_random_uuid()::text,
+    ADD COLUMN time timestamp NOT NULL DEFAULT localtimestamp(0),
+    ADD COLUMN name text NOT NULL DEFAULT '',
+    ADD COLUMN tag_type integer NOT NULL DEFAULT 1;
+
+-- Demo data, in time order.
+INSERT INTO tms_event_log (time, type, importance, tag_type, tma, name, text, from_reserve) VALUES
+    (localtimestamp(0) - interval '1 day 1 hour', 32, 0, NULL, NULL, '', 'Сервер ТМ запущен', false),
+    (localtimestamp(0) - interval '1 day', 16, 1, 1, tms_tma(1, 2, 1), 'Q1 Ввод 35 кВ', 'Установлен вручную: Отключен', false),
+    (localtimestamp(0) - interval '5 hours', 1, 1, 1, tms_tma(2, 1, 1), 'Q1 Ввод 110 кВ', 'Включен', true),
+    (localtimestamp(0) - interval '3 hours', 2, 3, 2, tms_tma(1, 1, 3), 'P ввода 110 кВ', 'Недостоверно', false),
+    (localtimestamp(0) - interval '10 minutes', 1, 2, 1, tms_tma(1, 1, 2), 'Q2 Секционный 110 кВ', 'Отключен', false);
+INSERT INTO tms_user_action_log (time, category, user_name, tag_type, tma, name, text) VALUES
+    (localtimestamp(0) - interval '1 day', 3, 'admin', 1, tms_tma(1, 2, 1), 'Q1 Ввод 35 кВ', 'Ручной ввод: Отключен'),
+    (localtimestamp(0) - interval '2 hours', 0, 'operator', NULL, NULL, '', 'Вход в систему'),
+    (localtimestamp(0) - interval '11 minutes', 1, 'operator', 1, tms_tma(1, 1, 2), 'Q2 Секционный 110 кВ', 'Отключить');
+INSERT INTO oik_alerts (importance, active, unack, tma, time, name, tag_type) VALUES
+    (3, true, true, tms_tma(1, 1, 2), localtimestamp(0) - interval '10 minutes', 'Q2 Секционный 110 кВ: отключен', 1),
+    (2, true, false, tms_tma(1, 1, 3), localtimestamp(0) - interval '3 hours', 'P ввода 110 кВ: недостоверно', 2),
+    (1, false, true, tms_tma(2, 1, 2), localtimestamp(0) - interval '6 hours', 'Аварийная сигнализация', 1);
 -- == end issue 5 ==
 
 -- == issue 6: commands, telecontrol, topology ==
+-- Telecontrol settings of a tag (type: TmType, 1 status, 2 analog); a tag without a row needs no password and steps by 1.
+-- needs_password: a command runs only after the user's connection gave tms.json's telecontrolPassword.
+-- step: what a teleregulation step up adds to the analog's value (a step down takes it off).
+CREATE TABLE tms_control (
+    type           integer NOT NULL,
+    tma            integer NOT NULL,
+    needs_password boolean NOT NULL DEFAULT false,
+    step           real NOT NULL DEFAULT 1,
+    PRIMARY KEY (type, tma)
+);
+
+-- Control-script conditions: a command of a tag (command: a status's 0 off or 1 on, null: any command; analogs: null)
+-- may run when each of its conditions is met: the current value of the tag (cond_type, cond_tma) compared by op with
+-- value. A condition on a tag the server has no row for is not met.
+CREATE TABLE tms_control_condition (
+    id        serial PRIMARY KEY,
+    type      integer NOT NULL,
+    tma       integer NOT NULL,
+    command   integer,
+    cond_type integer NOT NULL,
+    cond_tma  integer NOT NULL,
+    op        text NOT NULL CHECK (op IN ('=', '<>', '<', '<=', '>', '>=')),
+    value     real NOT NULL,
+    text      text NOT NULL
+);
+
+-- Demo: Q1 of ПС Южная needs the password; РПН Т1 steps by 1; Q1 of ПС Северная may be turned off only while Q2 is on.
+INSERT INTO tms_control VALUES (1, tms_tma(2, 1, 1), true, 1), (2, tms_tma(2, 1, 2), false, 1);
+INSERT INTO tms_control_condition (type, tma, command, cond_type, cond_tma, op, value, text) VALUES
+    (1, tms_tma(1, 1, 2), 1, 1, tms_tma(1, 1, 1), '=', 1, 'Q1 Ввод 110 кВ включен'),
+    (1, tms_tma(1, 1, 2), 1, 1, tms_tma(1, 1, 4), '=', 0, 'Дифзащита Т1 не сработала'),
+    (1, tms_tma(1, 1, 1), 0, 1, tms_tma(1, 1, 2), '=', 1, 'Q2 Секционный 110 кВ включен'),
+    (2, tms_tma(2, 1, 2), NULL, 2, tms_tma(2, 1, 1), '>=', 105, 'U шин 110 кВ не ниже 105 кВ'),
+    (2, tms_tma(2, 1, 2), NULL, 1, tms_tma(2, 1, 1), '=', 1, 'Q1 Ввод 110 кВ включен');
 -- == end issue 6 ==

@@ -12,6 +12,7 @@ public partial class OikDataApi
         return Task.CompletedTask;
     }
 
+    /// <summary>The reply of the topic's responder; none within <paramref name="timeoutSeconds"/>: TaskCanceledException.</summary>
     public Task<byte[]> MqttInvokeRpc(MqttKnownTopic topic, byte[] payload, int timeoutSeconds) =>
-        throw new NotImplementedException();
+        MqttBroker.InvokeRpcAsync(topic, payload, timeoutSeconds);
 }

@@ -31,31 +31,41 @@ public class TmEventElix
     }
 }
 
+/// <summary>An event of the TM server's log; Importance is 0..3, matched by the TmEventImportances bit 2^Importance.</summary>
 public class TmEvent
 {
     public TmEventElix Elix { get; internal set; } = new();
     public DateTime? Time { get; internal set; }
     public TmEventTypes Type { get; internal set; }
-    public TmEventImportances Importance { get; internal set; }
+    public int Importance { get; internal set; }
+    /// <summary>"ch:rtu:point" of the event's tag; empty for none.</summary>
+    public string TmAddr { get; internal set; } = string.Empty;
+    public string Name { get; internal set; } = string.Empty;
     public string Text { get; internal set; } = string.Empty;
+    public string? NoteComment { get; internal set; }
 }
 
 public class TmUserAction
 {
-    public long Id { get; internal set; }
+    public long UserActionId { get; internal set; }
     public DateTime? Time { get; internal set; }
     public TmUserActionCategory Category { get; internal set; }
     public string UserName { get; internal set; } = string.Empty;
+    public string TmAddr { get; internal set; } = string.Empty;
+    public string Name { get; internal set; } = string.Empty;
     public string Text { get; internal set; } = string.Empty;
+    public string? NoteComment { get; internal set; }
 }
 
 public class TmAlert
 {
     public string Id { get; internal set; } = string.Empty;
-    public int Importance { get; internal set; }
-    public bool Active { get; internal set; }
-    public bool Unack { get; internal set; }
+    public string TmAddr { get; internal set; } = string.Empty;
     public string Name { get; internal set; } = string.Empty;
+    public int Importance { get; internal set; }
+    public bool IsActive { get; internal set; }
+    public bool IsUnacked { get; internal set; }
+    public DateTime? Time { get; internal set; }
 }
 
 /// <summary>An alarm threshold of an analog.</summary>

@@ -76,11 +76,11 @@ public class TmEventFilter
     public bool? HasNoteComment { get; set; }
     public bool? HasNoteTime { get; set; }
     public List<Guid> NoteTagIds { get; } = [];
-    /// <summary>Channel id → RTU ids, or null for the whole channel.</summary>
+    /// <summary>RTU id → channel ids, or null for the RTU on every channel (as the archive endpoint fills it).</summary>
     public Dictionary<int, HashSet<int>?> ChannelAndRtuCollection { get; set; } = [];
 }
 
-/// <summary>Time range and step (seconds, null or 0 for stored values) of an impulse archive query.</summary>
+/// <summary>Time range and step in seconds of an impulse archive query; a step of 0 (or null) makes every stored time a step of its own.</summary>
 public class TmAnalogRetroFilter
 {
     public TmAnalogRetroFilter(DateTime startTime, DateTime endTime, int? step)

@@ -11,6 +11,8 @@ public enum TmTelecontrolResult
     PasswordRequired,
     [Description("Пароль телеуправления не введён или неверен")]
     RequiredPasswordIsNotFoundOrIncorrect,
+    [Description("Не выполнены условия скрипта управления")]
+    ScriptConditionsNotMet,
     [Description("Команда не выполнена")]
     Failure,
 }

@@ -16,18 +16,18 @@ public class EventNotesTests(OikWebFactory factory)
     [Fact]
     public async Task TagsAndArchiveFilterTemplates()
     {
-        Guid[] ids = [Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid()];
+        Guid[] ids = [Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid()];
         await Rows.ExecAsync("""
             INSERT INTO oik_event_log_tags VALUES (@t2, 'second', 2), (@t1, 'first', 1);
-            INSERT INTO oik_itembyguid_withname VALUES (@f1, 'unlocked', false, '<x/>', 2, 1, '{}', 4), (@f2, 'locked', true, '<y/>', 2, 5, '{}', 4), (@f3, 'current', true, '', 2, 0, '{}', 3);
-            """, new { t1 = ids[0], t2 = ids[1], f1 = ids[2], f2 = ids[3], f3 = ids[4] });
+            INSERT INTO oik_itembyguid_withname VALUES (@f1, 'unlocked-2', false, '<x/>', 2, 2, '{}', 4), (@f2, 'locked-1', true, '<y/>', 2, 1, '{}', 4), (@f3, 'current', true, '', 2, 0, '{}', 3), (@f4, 'unlocked-1', false, '<z/>', 2, 1, '{}', 4);
+            """, new { t1 = ids[0], t2 = ids[1], f1 = ids[2], f2 = ids[3], f3 = ids[4], f4 = ids[5] });
         var op = await factory.SignInAsync("operator");
         var tags = (await op.Json<EventsTagsResponse>(new EventsTagsData().Route)).Tags.Where(t => ids.Contains(t.Id));
         var templates = (await op.Json<EventsArchiveFilterTemplatesResponse>(new EventsArchiveFilterTemplatesData().Route)).Templates.Where(t => ids.Contains(t.Id));
         await Rows.ExecAsync("DELETE FROM oik_event_log_tags WHERE id = ANY(@ids); DELETE FROM oik_itembyguid_withname WHERE id = ANY(@ids)", new { ids });
 
         Assert.Equal(["first", "second"], tags.Select(t => t.Name));
-        Assert.Equal([("locked", true, "<y/>", 2), ("unlocked", false, "<x/>", 2)], templates.Select(x => (x.Name, x.IsLocked, x.XmlContent, x.OwnerId)));
+        Assert.Equal([("unlocked-1", false, "<z/>", 2), ("unlocked-2", false, "<x/>", 2), ("locked-1", true, "<y/>", 2)], templates.Select(x => (x.Name, x.IsLocked, x.XmlContent, x.OwnerId)));
     }
 
     [Fact]

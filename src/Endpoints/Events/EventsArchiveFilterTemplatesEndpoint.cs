@@ -45,8 +45,8 @@ namespace Belbeno.Oik.Web.Endpoints.Events
             var dtoList = dtoEnumerable.ToList();
             dtoList.Sort((it1, it2) =>
             {
-                // Arguments are reversed so that false (unlocked) sorts before true (locked).
-                int cmp = it2.IsLocked.CompareTo(it1.IsLocked);
+                // false (unlocked) sorts before true (locked).
+                int cmp = it1.IsLocked.CompareTo(it2.IsLocked);
                 if (cmp == 0)
                 {
                     // флаг совпал, сравниваем порядковый номер

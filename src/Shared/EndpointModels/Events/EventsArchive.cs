@@ -35,7 +35,7 @@ public class EventsArchiveRequest : EndpointRequest
     /// <summary>Comma-separated note tag ids (GUIDs).</summary>
     public string NoteTagIds { get; set; } = string.Empty;
 
-    /// <summary>Comma-separated channels "ch" and RTUs "ch:rtu", e.g. "33,12:0".</summary>
+    /// <summary>Comma-separated RTUs "rtu" and RTU channels "rtu:channel", e.g. "33,12:0".</summary>
     public string Equipment { get; set; } = string.Empty;
 }
 

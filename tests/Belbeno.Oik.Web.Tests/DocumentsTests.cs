@@ -63,7 +63,7 @@ public class DocumentsTests(OikWebFactory factory)
     {
         var d = await InsertDocumentsAsync();
         await Rows.ExecAsync("""
-            INSERT INTO oik_doc_pdf VALUES (@o, '%PDF'); INSERT INTO oik_doc_excel_dashboard VALUES (@o, 'PK'); INSERT INTO oik_doc_svg VALUES (@c, '<svg/>');
+            INSERT INTO oik_doc_pdf VALUES (@o, '%PDF'); INSERT INTO oik_doc_excel_dashboard VALUES (@o, 'PK'); INSERT INTO oik_doc_svg VALUES (@o, '<svg/>'), (@c, '<svg/>');
             """, new { o = d[2], c = d[0] });
         var op = await factory.SignInAsync("operator");
         async Task<(string?, string)> Content(string route, Guid id)
@@ -75,8 +75,9 @@ public class DocumentsTests(OikWebFactory factory)
 
         Assert.Equal(("application/pdf", "%PDF"), await Content(pdf, d[2]));
         Assert.Equal(("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "PK"), await Content(xlsx, d[2]));
-        Assert.Equal(("image/svg+xml", "<svg/>"), await Content(svg, d[0]));
-        Assert.Equal((Forbidden, NotFound), (await op.StatusAsync($"{pdf}?id={d[0]}"), await op.StatusAsync($"{svg}?id={d[2]}")));
+        Assert.Equal(("image/svg+xml", "<svg/>"), await Content(svg, d[2]));
+        Assert.Equal(Forbidden, await op.StatusAsync($"{pdf}?id={d[0]}"));
+        Assert.Equal([Forbidden, NotFound], await op.StatusesAsync(svg, d[0], Guid.NewGuid()));
         ExcelDashboard.IsDisabled = true;
         try
         {
@@ -96,7 +97,10 @@ public class DocumentsTests(OikWebFactory factory)
             INSERT INTO oik_doc_me VALUES (@id, '<diagram/>'); INSERT INTO oik_me_libitem VALUES (@key, '{}'); INSERT INTO oik_me_style VALUES (@key, '<style/>');
             INSERT INTO oik_doc_calc_scripts VALUES (@id, 'x = 1;', true);
             """, new { id, key });
+        var a = (await InsertDocumentsAsync())[3];
+        await Rows.ExecAsync("INSERT INTO oik_doc_me VALUES (@a, '<admin/>'); INSERT INTO oik_doc_calc_scripts VALUES (@a, 'y = 2;', true)", new { a });
         var (op, admin, script) = (await factory.SignInAsync("operator"), await factory.SignInAsync("admin"), new DocumentCalcScriptData().Route);
+        var web = await factory.SignInAsync("oikweb"); // AllowScripts, but no right to read others' documents
 
         var elements = (await op.Json<CimSchemeCustomElementsResponse>(new CimSchemeCustomElementsData().Route)).CustomElements.Where(e => e.Id == key);
         var styles = (await op.Json<CimSchemeStylesResponse>(new CimSchemeStylesData().Route)).Styles.Where(e => e.Id == key);
@@ -108,6 +112,8 @@ public class DocumentsTests(OikWebFactory factory)
         Assert.Equal(NotFound, await op.StatusAsync($"{new CimSchemeContentData().Route}?id={key}"));
         Assert.Equal(("x = 1;", true, "", false), (set.Script, set.IsEnabled, unknown.Script, unknown.IsEnabled));
         Assert.Equal(Forbidden, await op.StatusAsync($"{script}?id={id}")); // AllowScripts is admin's only
+        Assert.Equal(("y = 2;", Forbidden, Forbidden), ((await admin.Json<DocumentCalcScriptResponse>($"{script}?id={a}")).Script,
+            await web.StatusAsync($"{script}?id={a}"), await op.StatusAsync($"{new CimSchemeContentData().Route}?id={a}")));
     }
 
     // An operator's scheme document of scheme s, bound to status 1:2:3 and to the parent scheme s+1, with placards and grounds on both.
@@ -139,6 +145,7 @@ public class DocumentsTests(OikWebFactory factory)
 
         Assert.Equal((s, "Схема", true, 1.5f, (float?)null, 0.5f), (info.SchemeId, info.Name, info.IsInModel, info.DefaultX, info.DefaultY, info.DefaultScale));
         Assert.Equal("{\"items\":[]}", await op.GetStringAsync($"{new SchemeContentData().Route}?id={doc}"));
+        Assert.Equal(Forbidden, await (await factory.SignInAsync("viewer")).StatusAsync($"{new SchemeContentData().Route}?id={doc}"));
         Assert.Equal([("own", s, 16908291), ("inherited", s, 33685505)], bindings); // own, then inherited from the parent
         Assert.Equal([("own", null), ("parent", "type")], placards);
         Assert.Equal([(s, 0.5), (s, 1.5)], grounds);

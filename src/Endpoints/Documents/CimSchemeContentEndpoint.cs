@@ -8,7 +8,8 @@ using System.Net.Mime;
 namespace Belbeno.Oik.Web.Endpoints.Documents
 {
     /// <summary>
-    /// Returns a stored scheme diagram as text, or 404 when no row has the id.
+    /// Returns a stored scheme diagram as text, 403 when the user may not read its document, or 404
+    /// when no row has the id.
     /// </summary>
     public class CimSchemeContentEndpoint : OikEndpointWithBytesResponse<CimSchemeContentRequest>
     {
@@ -28,6 +29,13 @@ namespace Belbeno.Oik.Web.Endpoints.Documents
         {
             using var sql = _infr.CreateOikSqlConnection();
             await sql.OpenAsync(ct);
+            var doc = await sql.DbConnection.QueryFirstOrDefaultAsync<DocumentResponse>(
+                "SELECT doc_type, name, user_id, group_id FROM oik_doc WHERE id = @Id", new { request.Id });
+            if (doc is not null && !Resolve<IUserInfo>().CanReadDocument(doc.UserId, doc.GroupId, Resolve<SecurityConfig>()))
+            {
+                await Send.ForbiddenAsync(ct);
+                return;
+            }
             var sqlQuery = "SELECT diagram_data\r\n" +
                         "FROM oik_doc_me\r\n" +
                         "WHERE id = @Id";

@@ -7,8 +7,8 @@ using Belbeno.Oik.Web.Shared.EndpointModels.Documents;
 namespace Belbeno.Oik.Web.Endpoints.Documents // Namespace should match the generated requests location ("Documents") + "." (so "Endpoints.Documents")
 {
     /// <summary>
-    /// Looks up one calculation script by id; the document rights that the content endpoints check
-    /// are not checked here.
+    /// Looks up one calculation script by id, after the same document read check as the content
+    /// endpoints when the document is known.
     /// </summary>
     public class DocumentCalcScriptEndpoint : OikEndpoint<DocumentCalcScriptRequest, DocumentCalcScriptResponse>
     {
@@ -26,6 +26,9 @@ namespace Belbeno.Oik.Web.Endpoints.Documents // Namespace should match the gene
 
         public override async Task HandleAsync(DocumentCalcScriptRequest request, CancellationToken ct)
         {
+            const string DOC_SQL = @"SELECT doc_type, name, user_id, group_id
+                                FROM oik_doc AS doc
+                                WHERE doc.id = @Id";
             const string SQL = @"SELECT script, is_enabled
                                 FROM oik_doc_calc_scripts
                                 WHERE id = @Id";
@@ -33,6 +36,13 @@ namespace Belbeno.Oik.Web.Endpoints.Documents // Namespace should match the gene
             using var sql = _infr.CreateOikSqlConnection();
 
             await sql.OpenAsync(ct);
+            var doc = await sql.DbConnection.QueryFirstOrDefaultAsync<DocumentResponse>(DOC_SQL, new { request.Id });
+            if (doc is not null && !Resolve<IUserInfo>().CanReadDocument(doc.UserId, doc.GroupId, Resolve<SecurityConfig>()))
+            {
+                await Send.ForbiddenAsync(ct);
+                return;
+            }
+
             var obj = new
             {
                 request.Id

@@ -40,6 +40,15 @@ public class SchemeContentEndpoint : OikEndpointWithBytesResponse<SchemeContentR
     using var sql = _infr.CreateOikSqlConnection();
     await sql.OpenAsync(ct);
 
+    const string docQuery = @"SELECT doc_type, name, user_id, group_id
+                        FROM oik_doc AS doc
+                        WHERE doc.id = @Id";
+    var doc = await sql.DbConnection.QueryFirstOrDefaultAsync<DocumentResponse>(docQuery, new { request.Id });
+    if (doc is not null && !Resolve<IUserInfo>().CanReadDocument(doc.UserId, doc.GroupId, Resolve<SecurityConfig>()))
+      {
+      await Send.ForbiddenAsync(ct);
+      return;
+      }
 
     var sqlQuery = @"SELECT content_json
                         FROM oik_doc AS doc

@@ -34,6 +34,16 @@ namespace Belbeno.Oik.Web.Endpoints.Documents
       using var sql = _infr.CreateOikSqlConnection();
       await sql.OpenAsync(ct);
 
+      const string docQuery = @"SELECT doc_type, name, user_id, group_id
+                        FROM oik_doc AS doc
+                        WHERE doc.id = @Id";
+      var doc = await sql.DbConnection.QueryFirstOrDefaultAsync<DocumentResponse>(docQuery, new { request.Id });
+      if (doc is not null && !Resolve<IUserInfo>().CanReadDocument(doc.UserId, doc.GroupId, Resolve<SecurityConfig>()))
+      {
+        await Send.ForbiddenAsync(ct);
+        return;
+      }
+
       string query =
                     @"SELECT content
                         FROM oik_doc AS doc

@@ -63,7 +63,8 @@ public class PlacardsTests(OikWebFactory factory)
         await using var db = OikWebFactory.OpenDatabase();
         Assert.Equal((NoContent, NotFound), (moved.StatusCode, unknown.StatusCode));
         Assert.Equal((12.5, -3.0), await db.QuerySingleAsync<(double, double)>("SELECT offset_x, offset_y FROM oik_placards_active WHERE id = @id", new { id }));
-        Assert.Single(messages, m => m.Contains(id.ToString()) && m.Contains("\"EquipmentName\":\"Q1\""));
+        Assert.Single(messages, m => m.Contains(id.ToString()) && m.Contains("\"Index\":4,\"NewIndex\":4,") && m.Contains("\"Comment\":\"note\",\"NewComment\":\"note\",")
+            && m.Contains("\"EquipmentName\":\"Q1\""));
     }
 
     [Fact]

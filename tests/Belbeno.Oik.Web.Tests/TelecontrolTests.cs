@@ -105,7 +105,7 @@ public class TelecontrolTests(OikWebFactory factory)
         await InsertTagsAsync(4);
         await TmRows.ExecAsync("UPDATE tms_analog SET value = 60 WHERE tma = tms_tma(237, 4, 2)");
         await using var noTelecontrol = new OikWebFactory { Settings = [("Security:AllowTelecontrol", "false")] };
-        // admin passes by CanResetProtection and Teleregulation, which do not override conditions; operator has neither.
+        // Without AllowTelecontrol neither may telecontrol; admin still teleregulates by Teleregulation, which does not override conditions.
         var admin = await noTelecontrol.SignInAsync("admin");
         var op = await noTelecontrol.SignInAsync("operator");
 
@@ -115,8 +115,7 @@ public class TelecontrolTests(OikWebFactory factory)
         await TmRows.ExecAsync("UPDATE tms_analog SET value = 40 WHERE tma = tms_tma(237, 4, 2)");
         var met = await admin.Send(new TeleregulateData().Route, Regulate(4, TmRegulateCommand.StepUp));
 
-        Assert.Equal((Conflict, Conflict, Forbidden, NoContent), (telecontrol.Status, teleregulate.Status, forbidden.Status, met.Status));
-        Assert.Contains(@"Телеуправление запрещено условиями:\n✓ QS1 включен\n✘ РПН выше 50", telecontrol.Text);
+        Assert.Equal((Forbidden, Conflict, Forbidden, NoContent), (telecontrol.Status, teleregulate.Status, forbidden.Status, met.Status));
         Assert.Contains(@"Телерегулирование запрещено условиями:\n✘ U ниже 50", teleregulate.Text);
         Assert.Equal((0, 42.5f), await ReadAsync(admin, 4));
     }

@@ -94,7 +94,7 @@ public class MovePlacardEndpoint : OikEndpointWithoutResponse<MovePlacardRequest
   private static async Task<PlacardInfoDto?> GetPlacardInfo(ICommonOikSqlConnection sql, Guid id)
   {
     const string sqlLine = """
-                           SELECT pl.id, type_id, created_time, tob_scheme, tob_object, 
+                           SELECT pl.id, type_id, created_time, tob_scheme, tob_object, pl.index, pl.comment,
                                          t.name AS type_name
                                        FROM oik_placards_active AS pl
                                          INNER JOIN oik_placards_types AS t ON t.id = pl.type_id

@@ -75,10 +75,9 @@ public class SetAnalogsEndpoint: OikEndpointWithoutResponse<SetAnalogsRequest>
             RuleFor(q => q.Values)
                 .NotNull().NotEmpty();
             
-            // Runs even when a list is null, so the count check only holds together with the
-            // NotNull rules above.
+            // Skipped when a list is null, leaving that case to the NotNull rules above.
             RuleFor(q => q)
-                .Must(q => q.Analogs.Count == q.Values.Count)
+                .Must(q => q.Analogs == null || q.Values == null || q.Analogs.Count == q.Values.Count)
                 .WithMessage(L.ValidationError_TmAddrValuesCountMismatch);
         }
     }

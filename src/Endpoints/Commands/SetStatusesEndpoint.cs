@@ -44,7 +44,7 @@ public class SetStatusesEndpoint : OikEndpointWithoutResponse<SetStatusesRequest
 
         // On failure wrongTma holds the offending entry, which is inserted into the error on
         // Statuses.
-        if (!TmTagsUtil.TryParseTmAnalogList(request.Statuses, out var tmStatuses, out var wrongTma))
+        if (!TmTagsUtil.TryParseTmStatusList(request.Statuses, out var tmStatuses, out var wrongTma))
         {
             ThrowError(r => r.Statuses, string.Format(L.ValidationError_InvalidTmAddr, wrongTma));
         }

@@ -43,7 +43,7 @@ public class TelecontrolEndpoint : OikEndpointWithoutResponse<TelecontrolRequest
         // Either permission admits the user, but only the override permission lets a command go
         // ahead when the interlock conditions are not met.
         var canOverride = _user.Can(UserPermissions.CanOverrideTelecontrol, _securityConfig);
-        if (!_user.Can(UserPermissions.CanResetProtection, _securityConfig) && !canOverride)
+        if (!_user.Can(UserPermissions.Telecontrol, _securityConfig) && !canOverride)
         {
             await Send.ForbiddenAsync(ct);
             return;

@@ -65,8 +65,7 @@ namespace Belbeno.Oik.Web.Endpoints.Events
             // добавление идентификаторов классов ТС
             if (!request.StatusClassIds.IsNullOrEmpty())
             {
-                // Any non-numeric item makes int.Parse throw instead of returning a validation
-                // error.
+                // Every item is a number here: the validator rejects the list otherwise.
                 filter.TmStatusClassIdList = request.StatusClassIds
                                                         .Split(',')
                                                         .Select(int.Parse)
@@ -165,9 +164,9 @@ namespace Belbeno.Oik.Web.Endpoints.Events
                 }
 
                 // разделитель - двоеточие, например: 33:0
-                Match match = Regex.Match(equip, @"(\d{1,3}):(\d{1,3})");
-                // The regex is not anchored, so text around a match such as "x12:3y" is still
-                // accepted; entries that do not match are dropped.
+                Match match = Regex.Match(equip, @"^(\d{1,3}):(\d{1,3})$");
+                // The whole entry must match, so "x12:3y" or "1012:3" is not read as 12:3; entries
+                // that do not match are dropped.
                 if (match.Success && int.TryParse(match.Groups[1].Value, out id))
                 {
                     if (id <= 254 && int.TryParse(match.Groups[2].Value, out int chNum)
@@ -204,6 +203,8 @@ namespace Belbeno.Oik.Web.Endpoints.Events
                 RuleFor(q => q.EndTime)
                     .NotNull()
                     .GreaterThan(q => q.StartTime);
+                RuleFor(q => q.StatusClassIds)
+                    .Must(ids => ids.IsNullOrEmpty() || ids.Split(',').All(id => int.TryParse(id, out _)));
             }
         }
     }

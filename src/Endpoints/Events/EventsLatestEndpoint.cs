@@ -29,11 +29,10 @@ namespace Belbeno.Oik.Web.Endpoints.Events
         {
             TmEventElix elix = await _infr.OikDataApi.GetCurrentEventsElix();
 
-            // The start index is M minus Quantity with the same R; if M is smaller than Quantity
-            // the ulong subtraction wraps around. E.g. M = 5000, Quantity = 100 starts reading at
-            // 4900.
+            // The start index is M minus Quantity with the same R, and 0 if M is smaller than
+            // Quantity. E.g. M = 5000, Quantity = 100 starts reading at 4900.
             var (events, _) = await _infr.OikDataApi.GetCurrentEvents(
-                new TmEventElix(elix.R, elix.M - (ulong)request.Quantity!.Value));
+                new TmEventElix(elix.R, elix.M - Math.Min(elix.M, (ulong)request.Quantity!.Value)));
 
             Response.Events.AddRange(events.Adapt<List<SharedEventDto>>());
         }
@@ -42,9 +41,9 @@ namespace Belbeno.Oik.Web.Endpoints.Events
         {
             public RequestValidator()
             {
-                // The bound keeps Quantity above zero, which the Value access in HandleAsync
-                // relies on; a null Quantity is not rejected here.
+                // The Value access in HandleAsync relies on Quantity being present and above zero.
                 RuleFor(q => q.Quantity)
+                    .NotNull()
                     .InclusiveBetween(1, 9999);
             }
         }

@@ -35,7 +35,7 @@ public partial class OikDataApi
 
     /// <summary>
     /// Events after <paramref name="from"/> in log order and the position of the last one. A position of another epoch, or
-    /// one past the end of the numbers (as counting back past the log's start wraps round), reads from the start.
+    /// one past the end of the numbers, reads from the start.
     /// </summary>
     public async Task<(IReadOnlyCollection<TmEvent> events, TmEventElix next)> GetCurrentEvents(TmEventElix from)
     {

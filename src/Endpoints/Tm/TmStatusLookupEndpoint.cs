@@ -36,8 +36,8 @@ public class TmStatusLookupEndpoint : OikEndpoint<TmStatusLookupRequest, TmStatu
 
         if (!request.ClassIds.IsNullOrEmpty())
         {
-            // ClassIds is a comma-separated list such as "3,7,12"; any non-integer item makes
-            // int.Parse throw.
+            // ClassIds is a comma-separated list such as "3,7,12"; the validator has rejected any
+            // non-integer item.
             filter.AddClassIdList(request.ClassIds.Split(',').Select(int.Parse));
         }
 
@@ -127,5 +127,14 @@ public class TmStatusLookupEndpoint : OikEndpoint<TmStatusLookupRequest, TmStatu
         }
 
         return dto;
+    }
+
+    public class RequestValidator : Validator<TmStatusLookupRequest>
+    {
+        public RequestValidator()
+        {
+            RuleFor(q => q.ClassIds)
+                .Must(ids => ids.IsNullOrEmpty() || ids.Split(',').All(id => int.TryParse(id, out _)));
+        }
     }
 }

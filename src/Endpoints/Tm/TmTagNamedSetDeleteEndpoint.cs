@@ -37,10 +37,6 @@ public class TmTagNamedSetDeleteEndpoint : OikEndpointWithoutResponse<Shared.End
         }
         else
         {
-            // The connection entry is dropped before the server delete, so if that call fails the
-            // set is still gone from the connection.
-            _connection.DeleteTelemetrySet(request.Name);
-
             // The type comes from the request, not the connection record; a name recorded under
             // another type is still deleted with the type sent here.
             switch (request.TmType)
@@ -61,6 +57,10 @@ public class TmTagNamedSetDeleteEndpoint : OikEndpointWithoutResponse<Shared.End
                     break;
                 }
             }
+
+            // The connection entry is dropped only after the server delete, so if that call fails
+            // the set stays recorded and can be deleted again.
+            _connection.DeleteTelemetrySet(request.Name);
         }
 
     }

@@ -224,11 +224,14 @@ namespace Belbeno.Oik.Web.Endpoints.TmTree
         public override async Task HandleAsync(TmRtusRequest request, CancellationToken ct)
         {
             var channelName = await _infr.OikDataApi.GetChannelName(request.ChannelId);
-            // Unlike the combined endpoint, the device list is mapped without a null check.
+            // As in the combined endpoint, a channel with no device list gives an empty list.
             var rtus = await _infr.OikDataApi.GetTmTreeRtus(request.ChannelId);
 
             Response.ChannelName = channelName;
-            Response.Rtus.AddRange(rtus.Adapt<List<TmRtuDto>>());
+            if (rtus != null)
+            {
+                Response.Rtus.AddRange(rtus.Adapt<List<TmRtuDto>>());
+            }
         }
 
         public class RequestValidator : Validator<TmRtusRequest>

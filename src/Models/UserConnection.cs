@@ -86,9 +86,9 @@ public class UserConnection : IUserConnection
             if (_telemetrySets.TryGetValue(key, out var data) &&
                 TimeSpan.FromTicks(now - data.LastAccessTicks) >= timeout)
             {
-                // Only reports sets this call actually removed, so a concurrent delete is not
-                // reported twice.
-                if (_telemetrySets.TryRemove(key, out _))
+                // Removes the set only while it still holds the entry read above, so a set refreshed
+                // meanwhile stays; only sets this call removed are reported.
+                if (_telemetrySets.TryRemove(new KeyValuePair<string, TelemetrySetData>(key, data)))
                 {
                     removedSets.Add((key, data.Type));
                 }

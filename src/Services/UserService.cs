@@ -250,8 +250,9 @@ public class UserService : BackgroundService, IUserService
                 }
                 else
                 {
-                    // Runs on every sweep for each live connection, about every 30 seconds.
-                    uc.UserInfrastructure.ServerService.NotifyOfAccessProblem();
+                    // Signalled only for a live connection whose TM connection is lost.
+                    if (!Tms.IsConnected(uc.UserInfrastructure.TmCid))
+                        uc.UserInfrastructure.ServerService.NotifyOfAccessProblem();
 
                     var expiredTagNamedSets = uc.CheckForExpiredTelemetrySets(
                         UserConnectionTelemetrySetsTimeout);

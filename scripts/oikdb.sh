@@ -61,6 +61,13 @@ run_psql() {
     PGOPTIONS="-c client_min_messages=warning" psql -X -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p "$port" -U postgres "$@"
 }
 
+# A server that went down with an earlier session leaves postmaster.pid behind; once another process
+# holds that pid, pg_ctl takes the server for running. Such a file names no postgres process: drop it.
+pid_file="$data_dir/postmaster.pid"
+if [[ -f "$pid_file" && "$(cat "/proc/$(head -n 1 "$pid_file")/comm" 2>/dev/null)" != postgres ]]; then
+    rm -f "$pid_file"
+fi
+
 if "${as_server[@]}" "$pg_ctl_bin" -D "$data_dir" status >/dev/null 2>&1; then
     echo "oikdb: reusing the server running from $data_dir on 127.0.0.1:$port"
 else

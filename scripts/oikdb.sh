@@ -61,7 +61,7 @@ run_psql() {
     PGOPTIONS="-c client_min_messages=warning" psql -X -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p "$port" -U postgres "$@"
 }
 
-# A server that went down with an earlier session leaves postmaster.pid behind; once another process
+# A server that went down uncleanly leaves postmaster.pid behind; once another process
 # holds that pid, pg_ctl takes the server for running. Such a file names no postgres process: drop it.
 pid_file="$data_dir/postmaster.pid"
 if [[ -f "$pid_file" && "$(cat "/proc/$(head -n 1 "$pid_file")/comm" 2>/dev/null)" != postgres ]]; then

@@ -1,6 +1,6 @@
--- Replacement of the outside TM client library: what only the stand-in TM server keeps (tag values and flags, channels, RTUs, classes, alarms, event and user-action logs, archives, control-script conditions). Tables come in later issues; load after src/Sql/oikdb.sql.
+-- Replacement of the outside TM client library: what only the stand-in TM server keeps (tag values and flags, channels, RTUs, classes, alarms, event and user-action logs, archives, control-script conditions). Load after src/Sql/oikdb.sql.
 
--- == issue 4: telemetry ==
+-- == Telemetry ==
 -- Tags are keyed by tma = (ch << 24) | (rtu << 16) | point (TmAddr.ToTma(); tms_tma(ch, rtu, point) makes it);
 -- ch, rtu and point are derived from it. Times are local (timestamp, the database's localtimestamp is "now").
 -- flags: bits of TmFlags (1 unreliable, 2 invalid, 4 abnormal, 8 unacked, 16 manually blocked, 32 manually set).
@@ -199,9 +199,8 @@ INSERT INTO oik_tmtag_list (id, name, ispublic, ownerid, tags) VALUES
     (2, 'Секционный выключатель', false, 2, json_build_object(
         'Statuses', json_build_array(tms_tma(1, 1, 2)),
         'Analogs', json_build_array(tms_tma(1, 1, 2)))::text);
--- == end issue 4 ==
 
--- == issue 5: events, alerts, acknowledgement, archives ==
+-- == Events, alerts, acknowledgement, archives ==
 -- Address text "ch:rtu:point" of a tma; empty for none (null or 0).
 CREATE FUNCTION tms_addr(tma integer) RETURNS text LANGUAGE sql IMMUTABLE
     RETURN CASE WHEN coalesce(tma, 0) <> 0 THEN concat_ws(':', (tma >> 24) & 255, (tma >> 16) & 255, tma & 65535) ELSE '' END;
@@ -262,9 +261,8 @@ INSERT INTO oik_alerts (importance, active, unack, tma, time, name, tag_type) VA
     (3, true, true, tms_tma(1, 1, 2), localtimestamp(0) - interval '10 minutes', 'Q2 Секционный 110 кВ: отключен', 1),
     (2, true, false, tms_tma(1, 1, 3), localtimestamp(0) - interval '3 hours', 'P ввода 110 кВ: недостоверно', 2),
     (1, false, true, tms_tma(2, 1, 2), localtimestamp(0) - interval '6 hours', 'Аварийная сигнализация', 1);
--- == end issue 5 ==
 
--- == issue 6: commands, telecontrol, topology ==
+-- == Commands, telecontrol, topology ==
 -- Telecontrol settings of a tag (type: TmType, 1 status, 2 analog); a tag without a row needs no password and steps by 1.
 -- needs_password: a command runs only after the user's connection gave tms.json's telecontrolPassword.
 -- step: what a teleregulation step up adds to the analog's value (a step down takes it off).
@@ -299,4 +297,3 @@ INSERT INTO tms_control_condition (type, tma, command, cond_type, cond_tma, op, 
     (1, tms_tma(1, 1, 1), 0, 1, tms_tma(1, 1, 2), '=', 1, 'Q2 Секционный 110 кВ включен'),
     (2, tms_tma(2, 1, 2), NULL, 2, tms_tma(2, 1, 1), '>=', 105, 'U шин 110 кВ не ниже 105 кВ'),
     (2, tms_tma(2, 1, 2), NULL, 1, tms_tma(2, 1, 1), '=', 1, 'Q1 Ввод 110 кВ включен');
--- == end issue 6 ==

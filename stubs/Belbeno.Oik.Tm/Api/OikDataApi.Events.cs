@@ -5,7 +5,7 @@ using Dapper;
 
 namespace Belbeno.Oik.Tm.Api;
 
-// SQL on tms.sql's issue-5 tables (tms_event_log, tms_user_action_log), issue 4's tags and analog archive, and the project's
+// SQL on tms.sql's event tables (tms_event_log, tms_user_action_log), its tags and analog archive, and the project's
 // oik_alerts and notes (oik_event_log_notes by elix bytes, oik_user_actions_log_notes by user action id).
 public partial class OikDataApi
 {

@@ -5,7 +5,7 @@ namespace Belbeno.Oik.Web.Interfaces
 {
     /// <summary>
     /// Интерфейс класса, описывающего соединение с сервером OIK текущего пользователя.
-    /// Объект хранится в свойстве <see cref="UserIdentity.LoginToken"/> объекта <see cref="UserIdentity"/>
+    /// Его <see cref="Id"/> хранится в утверждении connId удостоверения пользователя (<see cref="System.Security.Claims.ClaimsIdentity"/>) в токене
     /// </summary>
     public interface IUserConnection
     {

@@ -4,7 +4,7 @@ using Belbeno.Oik.Web.Shared.Models;
 namespace Belbeno.Oik.Web.Interfaces
 {
     /// <summary>
-    /// Интерфейс класса-обёртки пользователя, созданного на основе объекта <see cref="Models.UserViewDatum"/>
+    /// Интерфейс класса-обёртки пользователя, созданного на основе объекта <see cref="Belbeno.Oik.Tm.Interfaces.TmUserInfo"/>
     /// </summary>
     public interface IUserInfo
     {

@@ -5,7 +5,7 @@ using FastEndpoints;
 using Belbeno.Oik.Web.Interfaces;
 using Belbeno.Oik.Web.Shared.EndpointModels.Documents;
 
-namespace Belbeno.Oik.Web.Endpoints.Documents // Namespace should match the generated requests location ("Documents") + "." (so "Endpoints.Documents")
+namespace Belbeno.Oik.Web.Endpoints.Documents
 {
     /// <summary>
     /// Returns every stored style keyed by style_key, with no per-user filtering; the XML column is

@@ -4,7 +4,7 @@ using FluentValidation;
 using Belbeno.Oik.Web.Interfaces;
 using Belbeno.Oik.Web.Shared.EndpointModels.Documents;
 
-namespace Belbeno.Oik.Web.Endpoints.Documents // Namespace should match the generated requests location ("Documents") + "." (so "Endpoints.Documents")
+namespace Belbeno.Oik.Web.Endpoints.Documents
 {
     /// <summary>
     /// Looks up one calculation script by id, after the same document read check as the content

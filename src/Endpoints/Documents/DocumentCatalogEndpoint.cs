@@ -5,7 +5,7 @@ using Belbeno.Oik.Web.Models;
 using Belbeno.Oik.Web.Shared.EndpointModels.Documents;
 using Belbeno.Oik.Web.Shared.Models;
 
-namespace Belbeno.Oik.Web.Endpoints.Documents // Namespace should match the generated requests location ("Documents") + "." (so "Endpoints.Documents")
+namespace Belbeno.Oik.Web.Endpoints.Documents
 {
     /// <summary>
     /// Lists the documents the current user may see, with the rights filter applied in SQL rather

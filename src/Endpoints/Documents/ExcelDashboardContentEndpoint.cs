@@ -6,7 +6,7 @@ using Belbeno.Oik.Web.Models;
 using Belbeno.Oik.Web.Shared.EndpointModels.Documents;
 using Belbeno.Oik.Web.Shared.Feature;
 
-namespace Belbeno.Oik.Web.Endpoints.Documents // Namespace should match the generated requests location ("Documents") + "." (so "Endpoints.Documents")
+namespace Belbeno.Oik.Web.Endpoints.Documents
 {
     /// <summary>
     /// Streams the stored spreadsheet-dashboard bytes for a document the user may read.

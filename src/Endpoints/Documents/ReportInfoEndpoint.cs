@@ -5,7 +5,7 @@ using Belbeno.Oik.Web.Interfaces;
 using Belbeno.Oik.Web.Models;
 using Belbeno.Oik.Web.Shared.EndpointModels.Documents;
 
-namespace Belbeno.Oik.Web.Endpoints.Documents // Namespace should match the generated requests location ("Documents") + "." (so "Endpoints.Documents")
+namespace Belbeno.Oik.Web.Endpoints.Documents
 {
     /// <summary>
     /// Returns a report's name and specialty after the document passes the read check.

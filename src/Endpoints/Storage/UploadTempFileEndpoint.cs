@@ -7,7 +7,7 @@ using System.IO;
 namespace Belbeno.Oik.Web.Endpoints.Storage;
 
 /// <summary>
-/// Speichert die erste hochgeladene Datei als temporäre Datei.
+/// Сохраняет первый загруженный файл как временный файл.
 /// </summary> 
 public class UploadTempFileEndpoint : OikEndpointWithoutResponse<EmptyEndpointRequest>
 {

@@ -53,8 +53,8 @@ public class SetStatusesEndpoint : OikEndpointWithoutResponse<SetStatusesRequest
         // Writes go one at a time, so a failure part way leaves the earlier writes applied.
         for (var i = 0; i < tmStatuses.Count; i++)
         {
-            var (i1, i2, i3) = tmStatuses[i].TmAddr.GetTuple();
-            await _infr.OikDataApi.SetStatus(i1, i2, i3, request.Values[i]);
+            var (tmIndex, controllerNumber, controllerAddr) = tmStatuses[i].TmAddr.GetTuple();
+            await _infr.OikDataApi.SetStatus(tmIndex, controllerNumber, controllerAddr, request.Values[i]);
         }
     }
 

@@ -77,8 +77,8 @@ namespace Belbeno.Oik.Web.Endpoints.Commands
 
                 // The condition list is only built into a message when the command is refused; a
                 // null list gives just the heading and colon.
-                var (isInControlPassesExist, conditions) = await telecontrolService.CheckScript(analog);
-                if (!isInControlPassesExist && !canOverride)
+                var (isScriptMet, conditions) = await telecontrolService.CheckScript(analog);
+                if (!isScriptMet && !canOverride)
                 {
                     string message = L.TeleregulationError_RestrictedByConditions + ":";
                     conditions?.ForEach(c =>

@@ -67,8 +67,8 @@ public class SchemePermittedGroundsEndpoint : OikEndpoint<SchemePermittedGrounds
                      SchemeId = schemeId
                      };
 
-    var il = await sql.DbConnection.QueryAsync<SchemePermittedGroundsResponse.Dto>(sqlQuery, parameters1);
-    Response.PermittedGrounds.AddRange(il);
+    var grounds = await sql.DbConnection.QueryAsync<SchemePermittedGroundsResponse.Dto>(sqlQuery, parameters1);
+    Response.PermittedGrounds.AddRange(grounds);
 
 
     if (request.UsesParentBindings is > 0) // запросить также основания допуска привязанные к родительским схемам
@@ -86,8 +86,8 @@ public class SchemePermittedGroundsEndpoint : OikEndpoint<SchemePermittedGrounds
                        SchemeId = schemeId
                        };
 
-      var il2 = await sql.DbConnection.QueryAsync<SchemePermittedGroundsResponse.Dto>(sqlQuery, parameters2);
-      Response.PermittedGrounds.AddRange(il2);
+      var parentGrounds = await sql.DbConnection.QueryAsync<SchemePermittedGroundsResponse.Dto>(sqlQuery, parameters2);
+      Response.PermittedGrounds.AddRange(parentGrounds);
       }
     }
 

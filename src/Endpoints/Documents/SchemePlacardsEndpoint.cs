@@ -72,8 +72,8 @@ public class SchemePlacardsEndpoint : OikEndpoint<SchemePlacardsRequest, SchemeP
                      SchemeId = schemeId
                      };
 
-    var il = await sql.DbConnection.QueryAsync<SchemePlacardsResponse.Dto>(sqlQuery, parameters1);
-    Response.Placards.AddRange(il);
+    var placards = await sql.DbConnection.QueryAsync<SchemePlacardsResponse.Dto>(sqlQuery, parameters1);
+    Response.Placards.AddRange(placards);
 
 
     if (request.UsesParentBindings is > 0) // запросить также плакаты привязанные к родительским схемам
@@ -93,8 +93,8 @@ public class SchemePlacardsEndpoint : OikEndpoint<SchemePlacardsRequest, SchemeP
                        SchemeId = schemeId
                        };
 
-      var il2 = await sql.DbConnection.QueryAsync<SchemePlacardsResponse.Dto>(sqlQuery, parameters2);
-      Response.Placards.AddRange(il2);
+      var parentPlacards = await sql.DbConnection.QueryAsync<SchemePlacardsResponse.Dto>(sqlQuery, parameters2);
+      Response.Placards.AddRange(parentPlacards);
       }
     }
 

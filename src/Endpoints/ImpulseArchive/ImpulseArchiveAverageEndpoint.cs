@@ -44,13 +44,13 @@ namespace Belbeno.Oik.Web.Endpoints.ImpulseArchive
             var ana = new TmAnalog(validAddr);
             // StartTime and EndTime are read with .Value because the validator has already
             // rejected nulls for both.
-            IReadOnlyCollection<ITmAnalogRetro>? articles = await _infr.OikDataApi
+            IReadOnlyCollection<ITmAnalogRetro>? retro = await _infr.OikDataApi
                 .GetImpulseArchiveAverage(ana, new TmAnalogRetroFilter(request.StartTime.Value,
                     request.EndTime.Value, request.Step), PreferApi.Auto);
 
             // Every returned item must be a TmAnalogImpulseArchiveAverage, or Cast throws; a null
             // result gives an empty list rather than a failure.
-            var result = articles?.Cast<TmAnalogImpulseArchiveAverage>().Adapt<List<SharedRetroDto>>() ?? Enumerable.Empty<SharedRetroDto>();
+            var result = retro?.Cast<TmAnalogImpulseArchiveAverage>().Adapt<List<SharedRetroDto>>() ?? Enumerable.Empty<SharedRetroDto>();
 
             Response.Retro.AddRange(result);
         }

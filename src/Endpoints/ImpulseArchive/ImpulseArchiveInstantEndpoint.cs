@@ -43,13 +43,13 @@ namespace Belbeno.Oik.Web.Endpoints.ImpulseArchive
             }
             var ana = new TmAnalog(validAddr);
             // The filter step is null because instant values are returned as stored, not sliced.
-            IReadOnlyCollection<ITmAnalogRetro>? articles = await _infr.OikDataApi
+            IReadOnlyCollection<ITmAnalogRetro>? retro = await _infr.OikDataApi
                 .GetImpulseArchiveInstant(ana, new TmAnalogRetroFilter(request.StartTime.Value,
                     request.EndTime.Value, null), PreferApi.Auto);
 
             // Items are mapped through their interface type without a cast, and a null result
             // yields an empty list.
-            var result = articles?.Adapt<List<SharedRetroDto>>() ?? Enumerable.Empty<SharedRetroDto>();
+            var result = retro?.Adapt<List<SharedRetroDto>>() ?? Enumerable.Empty<SharedRetroDto>();
 
             Response.Retro.AddRange(result);
         }

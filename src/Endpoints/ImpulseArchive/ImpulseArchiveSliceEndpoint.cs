@@ -44,13 +44,13 @@ namespace Belbeno.Oik.Web.Endpoints.ImpulseArchive
                 return;
             }
             var ana = new TmAnalog(validAddr);
-            IReadOnlyCollection<ITmAnalogRetro>? articles = await _infr.OikDataApi
+            IReadOnlyCollection<ITmAnalogRetro>? retro = await _infr.OikDataApi
                 .GetImpulseArchiveSlices(ana, new TmAnalogRetroFilter(request.StartTime.Value,
                     request.EndTime.Value, request.Step), PreferApi.Auto);
 
             // Slices come back as TmAnalogImpulseArchiveInstant items; any other type makes Cast
             // throw, and a null result gives an empty list.
-            var result = articles?.Cast<TmAnalogImpulseArchiveInstant>().Adapt<List<SharedRetroDto>>() ?? Enumerable.Empty<SharedRetroDto>();
+            var result = retro?.Cast<TmAnalogImpulseArchiveInstant>().Adapt<List<SharedRetroDto>>() ?? Enumerable.Empty<SharedRetroDto>();
 
             Response.Retro.AddRange(result);
         }

@@ -40,8 +40,7 @@ public class TmTagListEndpoint : OikEndpoint<TmTagListRequest, TmTagListResponse
         var queryParam = new { request.Id, UserId = _user.Id };
         // When no row matches, the default tuple holds nulls, so the empty-name check below treats
         // it as not found.
-        var row = await sql.DbConnection.QueryFirstOrDefaultAsync<(string, string)>(queryText, queryParam);
-        (string listName, string tagsToJson) = row;
+        var (listName, jsonTags) = await sql.DbConnection.QueryFirstOrDefaultAsync<(string, string)>(queryText, queryParam);
 
         // Check list name
         if (string.IsNullOrEmpty(listName))
@@ -52,8 +51,8 @@ public class TmTagListEndpoint : OikEndpoint<TmTagListRequest, TmTagListResponse
 
         Response.Name = listName;
 
-        // Check tags to json
-        if (!TryParseJsonTags(tagsToJson, out var tmStatuses, out var tmAnalogs, out var tmAccums))
+        // Check json tags
+        if (!TryParseJsonTags(jsonTags, out var tmStatuses, out var tmAnalogs, out var tmAccums))
         {
             return;
         }

@@ -20,8 +20,7 @@ public class DbService : IDbService
         // with it.
         using var sql = _infr.CreateOikSqlConnection();
         await sql.OpenAsync();
-        var result = await Validate(action, sql);
-        return result;
+        return await Validate(action, sql);
     }
 
     /// <summary>

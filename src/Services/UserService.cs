@@ -102,7 +102,7 @@ public class UserService : BackgroundService, IUserService
     {
         // Starts empty; each right below is granted only when the server flags and the user's
         // additional rights both allow it where both are checked.
-        var userPermissions = (UserPermissions)0L;
+        var userPermissions = UserPermissions.None;
 
         if (accessFlags.HasFlag(TmSecurityAccessFlags.God))
             userPermissions |= UserPermissions.God;

@@ -55,7 +55,7 @@ namespace Belbeno.Oik.Web.Endpoints.Tm
         {
             public RequestValidator()
             {
-                _ = RuleFor(q => q.Analog).NotNull().NotEmpty();
+                RuleFor(q => q.Analog).NotNull().NotEmpty();
             }
         }
     }

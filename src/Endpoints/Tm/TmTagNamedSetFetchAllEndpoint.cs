@@ -39,29 +39,26 @@ public class TmTagNamedSetFetchAllEndpoint : OikEndpoint<Shared.EndpointModels.T
             // Re-recording the set on each read keeps the connection entry current and stamps it
             // with the type of the slot it was read through.
             _connection.AddOrUpdateTelemetrySet(request.NameStatuses, (int)Shared.Models.TmTagType.Status);
-            var response = Response.Statuses;
             var result = await _infr.OikDataApi.GetTmStatusNamedSetAllValues(request.NameStatuses);
             // Mapster maps each server record to its DTO; the mapped values are appended to the
             // response list, which is not replaced.
-            response.AddRange(result.Adapt<List<Shared.EndpointModels.TmStatusRecordDto>>());
+            Response.Statuses.AddRange(result.Adapt<List<Shared.EndpointModels.TmStatusRecordDto>>());
         }
 
         // Analogs
         if (!string.IsNullOrEmpty(request.NameAnalogs) && _connection.HasTelemetrySet(request.NameAnalogs))
         {
             _connection.AddOrUpdateTelemetrySet(request.NameAnalogs, (int)Shared.Models.TmTagType.Analog);
-            var response = Response.Analogs;
             var result = await _infr.OikDataApi.GetTmAnalogNamedSetAllValues(request.NameAnalogs);
-            response.AddRange(result.Adapt<List<Shared.EndpointModels.TmAnalogRecordDto>>());
+            Response.Analogs.AddRange(result.Adapt<List<Shared.EndpointModels.TmAnalogRecordDto>>());
         }
 
         // Accums
         if (!string.IsNullOrEmpty(request.NameAccums) && _connection.HasTelemetrySet(request.NameAccums))
         {
             _connection.AddOrUpdateTelemetrySet(request.NameAccums, (int)Shared.Models.TmTagType.Accum);
-            var response = Response.Accums;
             var result = await _infr.OikDataApi.GetTmAccumNamedSetAllValues(request.NameAccums);
-            response.AddRange(result.Adapt<List<Shared.EndpointModels.TmAccumRecordDto>>());
+            Response.Accums.AddRange(result.Adapt<List<Shared.EndpointModels.TmAccumRecordDto>>());
         }
     }
 

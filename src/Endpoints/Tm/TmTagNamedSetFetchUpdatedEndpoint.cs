@@ -40,29 +40,26 @@ public class TmTagNamedSetFetchUpdatedEndpoint : OikEndpoint<Shared.EndpointMode
             // The set is re-recorded with this slot's type on every poll, so the type stored on
             // the connection follows the slot the name was last read through.
             _connection.AddOrUpdateTelemetrySet(request.NameStatuses, (int)Shared.Models.TmTagType.Status);
-            var response = Response.Statuses;
             // The server decides what counts as changed; this endpoint adds no tracking of its own
             // between calls.
             var result = await _infr.OikDataApi.GetTmStatusNamedSetUpdatedValues(request.NameStatuses);
-            response.AddRange(result.Adapt<List<Shared.EndpointModels.TmStatusRecordDto>>());
+            Response.Statuses.AddRange(result.Adapt<List<Shared.EndpointModels.TmStatusRecordDto>>());
         }
 
         // Analogs
         if (!string.IsNullOrEmpty(request.NameAnalogs) && _connection.HasTelemetrySet(request.NameAnalogs))
         {
             _connection.AddOrUpdateTelemetrySet(request.NameAnalogs, (int)Shared.Models.TmTagType.Analog);
-            var response = Response.Analogs;
             var result = await _infr.OikDataApi.GetTmAnalogNamedSetUpdatedValues(request.NameAnalogs);
-            response.AddRange(result.Adapt<List<Shared.EndpointModels.TmAnalogRecordDto>>());
+            Response.Analogs.AddRange(result.Adapt<List<Shared.EndpointModels.TmAnalogRecordDto>>());
         }
 
         // Accums
         if (!string.IsNullOrEmpty(request.NameAccums) && _connection.HasTelemetrySet(request.NameAccums))
         {
             _connection.AddOrUpdateTelemetrySet(request.NameAccums, (int)Shared.Models.TmTagType.Accum);
-            var response = Response.Accums;
             var result = await _infr.OikDataApi.GetTmAccumNamedSetUpdatedValues(request.NameAccums);
-            response.AddRange(result.Adapt<List<Shared.EndpointModels.TmAccumRecordDto>>());
+            Response.Accums.AddRange(result.Adapt<List<Shared.EndpointModels.TmAccumRecordDto>>());
         }
     }
 

@@ -28,14 +28,14 @@ public class LoginEndpoint(IUserService userService) : OikEndpoint<LoginRequest,
             Log.Debug("Unsuccessful login for user {User}: {Reason}", request.Username, result.ErrorMessage);
             // The service's error message goes to the client, and the request is answered with 401
             // instead of a body.
-            AddError(result.ErrorMessage!);
+            AddError(result.ErrorMessage);
             await Send.ErrorsAsync(StatusCodes.Status401Unauthorized, ct);
             return;
         }
 
         Log.Debug("Successful login for user {User}", request.Username);
         // The token is set only on success; the failure branch returns before reaching it.
-        Response = new LoginResponse { Token = result.Token! };
+        Response = new LoginResponse { Token = result.Token };
     }
 
     public class RequestValidator : Validator<LoginRequest>
